@@ -4,6 +4,8 @@ namespace Braroren.OptimizeDownload.Plugin.EtsInterface
 	using System.Runtime.InteropServices;
 	using EIBA.Interop.EtecHawk;
 	
+	// official Managed DotNet -> Hawk.Desktop Acc.TypeInfo Marshaller returns wrong values
+	// this one is corrected via corrected IDL file
 	[ComVisible(true), Guid("D1FDC679-5C55-45FA-AB9D-D00D923A5B69"), InterfaceType(ComInterfaceType.InterfaceIsIUnknown)]
 	public interface IDeviceCreateImageCorrected
 	{
