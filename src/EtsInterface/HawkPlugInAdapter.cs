@@ -259,10 +259,10 @@ namespace Braroren.OptimizeDownload.Plugin.EtsInterface
 	
 	                        if (parameter.cBits < 8)
 	                        {
-	                            // Index is the parameter start address, taken as an offset into
-	                            // the segment. For 3 bits at bit offset 2: 0xFF<<5 gives 0xE0,
-	                            // shifted right 2 gives 0x38.
-	                            segment.Mask[parameter.loc.dwStartAddr]
+	                            // Index is the parameter start address less the segment's start.
+	                            // For 3 bits at bit offset 2: 0xFF<<5 gives 0xE0, shifted right 2
+	                            // gives 0x38.
+	                            segment.Mask[parameter.loc.dwStartAddr - segment.Location.StartAddress]
 	                                |= (byte)((byte)(0xff << (8 - (int)parameter.cBits))
 	                                  >> (int)parameter.uBitOffset);
 	                        }
@@ -274,7 +274,7 @@ namespace Braroren.OptimizeDownload.Plugin.EtsInterface
 								uint seg_start=(parameter.uBitOffset + 7) / 8;
 								for (uint start = seg_start; start < seg_start + parameter.cBits / 8 ; start++)
 								{
-									segment.Mask[parameter.loc.dwStartAddr + start] = 0xFF;
+									segment.Mask[parameter.loc.dwStartAddr - segment.Location.StartAddress + start] = 0xFF;
 								}
 	                        }
 	                    }

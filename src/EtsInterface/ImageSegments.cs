@@ -34,7 +34,7 @@ namespace Braroren.OptimizeDownload.Plugin.EtsInterface
             foreach (HawkImageSegment segment in image) {
                 int index = AddSegment (
                     new EIBA.Interop.EtecHawk.RESOURCE_LOCATION () {
-                        addrSpace = segment.Location.AddressSpace,
+                        addrSpace = (ADDRESS_SPACE)segment.Location.AddressSpace,
                         wObjectIdx = segment.Location.InterfaceObjectRef,
                         wPropertyId = segment.Location.PropertyID,
                         dwStartAddr = segment.Location.StartAddress
