@@ -72,7 +72,7 @@ namespace Braroren.OptimizeDownload.Plugin
 
 			ushort individualAddress = _context.GetIndividualAddress();
 			Trace.WriteLine(string.Format(
-				"I#Device {0}.{1}.{2}: {3} of {4} segments differ from the default values",
+				"I#Device {0}.{1}.{2}: downloading {3} of {4} segments, the others hold the default values",
 				Util.HiByte(individualAddress) >> 4, Util.HiByte(individualAddress) & 0x0F, Util.LoByte(individualAddress),
 				result.Count, ets.Image.Count));
 
