@@ -42,22 +42,30 @@ namespace Braroren.OptimizeDownload.Plugin.Tests
 		{
 			DeviceData device = DeviceData.Parse(deviceXml);
 			IMAGE_SEGMENTS imageIn = new IMAGE_SEGMENTS();
-			IMAGE_SEGMENTS imageOut;
+			IMAGE_SEGMENTS imageOut = new IMAGE_SEGMENTS();
+			Log = CaptureLog(() => Result = new HawkPlugInAdapter().MultiPassCreateImage(device, device, DEVICE_ACCESS_TYPE.DAT_DOWNLOAD, null,
+				options, ref imageIn, out imageOut, out Procedure, out Percent));
+			Image = new ImageSegments(imageOut, true).ToHawkImage();
+			return this;
+		}
+
+		/// <summary>
+		/// What the log stand-in writes to standard output while the action runs.
+		/// </summary>
+		public static string CaptureLog(Action action)
+		{
 			TextWriter console = Console.Out;
 			StringWriter log = new StringWriter();
 			Console.SetOut(log);
 			try
 			{
-				Result = new HawkPlugInAdapter().MultiPassCreateImage(device, device, DEVICE_ACCESS_TYPE.DAT_DOWNLOAD, null,
-					options, ref imageIn, out imageOut, out Procedure, out Percent);
+				action();
 			}
 			finally
 			{
 				Console.SetOut(console);
 			}
-			Log = log.ToString();
-			Image = new ImageSegments(imageOut, true).ToHawkImage();
-			return this;
+			return log.ToString();
 		}
 
 		public void Dispose()

@@ -1,5 +1,4 @@
 using System;
-using System.IO;
 using System.Runtime.InteropServices;
 using Braroren.OptimizeDownload.Plugin.EtsInterface;
 using EIBA.Interop.EtecHawk;
@@ -12,10 +11,7 @@ namespace Braroren.OptimizeDownload.Plugin.Tests
 		[Fact]
 		public void LogPrefixPicksTheSeverity()
 		{
-			TextWriter console = Console.Out;
-			StringWriter log = new StringWriter();
-			Console.SetOut(log);
-			try
+			string log = Host.CaptureLog(() =>
 			{
 				using (EtsLogTraceListener listener = new EtsLogTraceListener())
 				{
@@ -27,11 +23,7 @@ namespace Braroren.OptimizeDownload.Plugin.Tests
 					listener.Write("of ");
 					listener.WriteLine("W#line");
 				}
-			}
-			finally
-			{
-				Console.SetOut(console);
-			}
+			});
 
 			Assert.Equal(new[] {
 				"LOG_ERROR Braroren.OptimizeDownload.Plugin: e",
@@ -42,7 +34,7 @@ namespace Braroren.OptimizeDownload.Plugin.Tests
 				"LOG_INFO Braroren.OptimizeDownload.Plugin: X#x",
 				"LOG_INFO Braroren.OptimizeDownload.Plugin: plain",
 				"LOG_INFO Braroren.OptimizeDownload.Plugin: part of W#line",
-				"" }, log.ToString().Split(new[] { Environment.NewLine }, StringSplitOptions.None));
+				"" }, log.Split(new[] { Environment.NewLine }, StringSplitOptions.None));
 		}
 
 		[Fact]
