@@ -324,14 +324,14 @@ namespace Braroren.OptimizeDownload.Plugin
 				else if (cMask == 0xF0)
 				{
 					// only the high nibble is significant
-					// => two hexadecimals
-					sb.AppendFormat("{0:X2}- ", cData >> 4);
+					// => one hexadecimal and a dash
+					sb.AppendFormat("{0:X1}- ", cData >> 4);
 				}
 				else if (cMask == 0x0F)
 				{
 					// only the low nibble is significant
-					// => two hexadecimals
-					sb.AppendFormat("-{0:X2} ", cData & 0x0F);
+					// => a dash and one hexadecimal
+					sb.AppendFormat("-{0:X1} ", cData & 0x0F);
 				}
 				else
 				{
@@ -370,7 +370,7 @@ namespace Braroren.OptimizeDownload.Plugin
 		{
 			return new HawkImageSegment(
 				Location.Clone(),
-				(byte[])Data.Clone(),
+				(Data == null) ? null : (byte[])Data.Clone(),
 				(Mask == null) ? null : (byte[])Mask.Clone()
 				);
 		}

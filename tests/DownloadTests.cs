@@ -70,6 +70,19 @@ namespace Braroren.OptimizeDownload.Plugin.Tests
 				Assert.Equal("AppProp3.52[$0000-$0003]", host.Image[1].ToString());
 				Assert.Equal(new byte[] { 0x38, 0x00, 0xFF, 0xFF }, host.Image[1].Mask);
 			}
+
+			// Three bits at bit offset 10 lie in the parameter's second byte.
+			using (Host host = new Host().WithDefaults("Data_A012v11_489838A5.xml", empty).Download(SampleDevice.Replace("Start=\"4010\" BitOffset=\"2\"", "Start=\"4010\" BitOffset=\"10\"")))
+			{
+				Assert.Equal(new byte[] { 0x00, 0x38 }, new[] { host.Image[0].Mask[0x10], host.Image[0].Mask[0x11] });
+			}
+
+			// A memory segment without a mask keeps every bit significant.
+			using (Host host = new Host().WithDefaults(Host.SampleDefaults, empty).Download(Regex.Replace(SampleDevice, " Mask=\"[^\"]*\"", "")))
+			{
+				Assert.Equal(0x42B01, host.Result);
+				Assert.Null(host.Image[0].Mask);
+			}
 		}
 
 		[Fact]

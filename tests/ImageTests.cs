@@ -52,7 +52,7 @@ namespace Braroren.OptimizeDownload.Plugin.Tests
 			ResourceLocation location = new ResourceLocation(AddressSpace.StandardMemory, 0);
 			byte[] data = { 0xAB, 0xAB, 0xAB, 0xAB, 0xAB };
 
-			Assert.Equal("AB -- 0A- -0B 1-1--0-1", new HawkImageSegment(location, data, new byte[] { 0xFF, 0x00, 0xF0, 0x0F, 0xA5 }).FormatData());
+			Assert.Equal("AB -- A- -B 1-1--0-1", new HawkImageSegment(location, data, new byte[] { 0xFF, 0x00, 0xF0, 0x0F, 0xA5 }).FormatData());
 			Assert.Equal("AB AB AB AB AB", new HawkImageSegment(location, data, null).FormatData());
 		}
 
@@ -78,7 +78,21 @@ namespace Braroren.OptimizeDownload.Plugin.Tests
 			Assert.Equal(-1, segments.FindSegmentIndex(location));
 			Assert.Equal(1, image.FindSegmentIndex(new ResourceLocation(AddressSpace.StandardMemory, 0x4001)));
 			Assert.Equal(-1, image.FindSegmentIndex(new ResourceLocation(AddressSpace.StandardMemory, 0x4002)));
+
+			IMAGE_SEGMENT first = segments[0];
+			ImageSegments.Realloc(ref first, 3, false);
+			segments[0] = first;
+			Assert.Null(segments.ToHawkImage()[0].Mask);
 			segments.Clear();
+		}
+
+		[Fact]
+		public void CloneKeepsASegmentWithoutData()
+		{
+			HawkImage image = new HawkImage();
+			image.Add(new HawkImageSegment(new ResourceLocation(AddressSpace.StandardMemory, 0x4000)));
+
+			Assert.Null(image.Clone()[0].Data);
 		}
 
 		[Fact]

@@ -52,6 +52,15 @@ namespace Braroren.OptimizeDownload.Plugin.Tests
 			{
 				Marshal.FreeCoTaskMem(data);
 			}
+
+			IntPtr list = Marshal.AllocCoTaskMem(Marshal.SizeOf(typeof(PARAMETER)));
+			Marshal.StructureToPtr(new PARAMETER { cBits = 9 }, list, false);
+			ParametersHelper parameters = new ParametersHelper(new PARAMETERS { cParameters = 1, pParameters = list });
+			PARAMETER parameter = parameters[0];
+			parameters.SetValue(ref parameter, new byte[] { 0x12, 0x34, 0x56 });
+			parameters[0] = parameter;
+			Assert.Equal(new byte[] { 0x12, 0x34 }, parameters.GetValue(parameters[0]));
+			parameters.Clear();
 		}
 	}
 }

@@ -253,18 +253,19 @@ namespace Braroren.OptimizeDownload.Plugin.EtsInterface
 	                        );
 	
 	                    int seg = image.FindSegmentIndex(loc);
-	                    if (seg >= 0)
+	                    // A segment without a mask has every bit significant already.
+	                    if (seg >= 0 && image[seg].Mask != null)
 	                    {
 	                        HawkImageSegment segment = image[seg];
 	
 	                        if (parameter.cBits < 8)
 	                        {
-	                            // Index is the parameter start address less the segment's start.
-	                            // For 3 bits at bit offset 2: 0xFF<<5 gives 0xE0, shifted right 2
-	                            // gives 0x38.
-	                            segment.Mask[parameter.loc.dwStartAddr - segment.Location.StartAddress]
+	                            // Index is the parameter start address less the segment's start,
+	                            // plus the whole bytes of the bit offset. For 3 bits at bit offset 2
+	                            // (or 10, one byte on): 0xFF<<5 gives 0xE0, shifted right 2 gives 0x38.
+	                            segment.Mask[parameter.loc.dwStartAddr - segment.Location.StartAddress + parameter.uBitOffset / 8]
 	                                |= (byte)((byte)(0xff << (8 - (int)parameter.cBits))
-	                                  >> (int)parameter.uBitOffset);
+	                                  >> (int)(parameter.uBitOffset % 8));
 	                        }
 	                        else
 	                        {
@@ -395,6 +396,7 @@ namespace Braroren.OptimizeDownload.Plugin.EtsInterface
 					IntPtr ptrDataBridge;
 					hawkConfig.get_DataSource(ref guid, out ptrDataBridge);
 					_dataBridge = (IDataBridge2)Marshal.GetObjectForIUnknown(ptrDataBridge);
+					Marshal.Release(ptrDataBridge);
 				}
 			}
 		}

@@ -222,7 +222,7 @@ namespace Braroren.OptimizeDownload.Plugin.EtsInterface
 
         /// <summary>
         /// Returns a copy marshalled from unmanaged memory, so changes to the returned struct are
-        /// not written back to the array.
+        /// not written back to the array until it is assigned back.
         /// </summary>
         public EIBA.Interop.EtecHawk.IMAGE_SEGMENT this[int index] {
             get {
@@ -233,9 +233,18 @@ namespace Braroren.OptimizeDownload.Plugin.EtsInterface
                     new IntPtr (_image.pSegments.ToInt64 () + index * Marshal.SizeOf (typeof (EIBA.Interop.EtecHawk.IMAGE_SEGMENT)));
                 return (EIBA.Interop.EtecHawk.IMAGE_SEGMENT)Marshal.PtrToStructure (ptr, typeof (EIBA.Interop.EtecHawk.IMAGE_SEGMENT));
             }
+            set {
+                if (index < 0 || index >= _image.cSegments)
+                    throw new IndexOutOfRangeException ();
+                Marshal.StructureToPtr (value, new IntPtr (_image.pSegments.ToInt64 () + index * Marshal.SizeOf (typeof (EIBA.Interop.EtecHawk.IMAGE_SEGMENT))), false);
+            }
         }
 
-        public static void Realloc (EIBA.Interop.EtecHawk.IMAGE_SEGMENT segment, uint size, bool withMask)
+        /// <summary>
+        /// The segment's pointers are updated in place; a segment read from the indexer is assigned
+        /// back so that the array and Clear see them.
+        /// </summary>
+        public static void Realloc (ref EIBA.Interop.EtecHawk.IMAGE_SEGMENT segment, uint size, bool withMask)
         {
             segment.pData = segment.pData == IntPtr.Zero
                       ? Marshal.AllocCoTaskMem ((int)size)

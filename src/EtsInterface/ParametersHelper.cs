@@ -56,8 +56,19 @@ namespace Braroren.OptimizeDownload.Plugin.EtsInterface
                     parameterPtr = new IntPtr(_parameters.pParameters.ToInt64()
                         + (index * Marshal.SizeOf(typeof(PARAMETER))));
                 }
-                // Returns a copy of the structure; changes to it do not write back into the list.
+                // Returns a copy of the structure; changes to it do not write back into the list
+                // until it is assigned back.
                 return (PARAMETER)Marshal.PtrToStructure(parameterPtr, typeof(PARAMETER));
+            }
+            set
+            {
+                if (index < 0 || index >= _parameters.cParameters)
+                {
+                    throw new IndexOutOfRangeException();
+                }
+
+                Marshal.StructureToPtr(value, new IntPtr(_parameters.pParameters.ToInt64()
+                    + (index * Marshal.SizeOf(typeof(PARAMETER)))), false);
             }
         }
 
@@ -96,14 +107,14 @@ namespace Braroren.OptimizeDownload.Plugin.EtsInterface
             return value;
         }
 
-        internal void SetValue(PARAMETER parameter, byte[] value)
+        internal void SetValue(ref PARAMETER parameter, byte[] value)
         {
             int length = (int)((parameter.cBits + 7) / 8);
 
             if (parameter.pData == IntPtr.Zero)
             {
-                // The parameter is a copy, so memory allocated here is not stored back into the
-                // list.
+                // The memory allocated here reaches the list once the parameter is assigned back
+                // to it.
                 parameter.pData = Marshal.AllocCoTaskMem(length);
             }
 
