@@ -7,7 +7,7 @@ namespace Braroren.OptimizeDownload.Plugin.EtsInterface
 {
 	[ComVisible(true)]
     [ClassInterface(ClassInterfaceType.None)]
-    [GuidAttribute("8EF0B7D0-DF45-49A4-9E92-001EE739B968")]
+    [GuidAttribute(Guids.HawkPlugInGuid)]
     public class HawkPlugInAdapter
 		: IDeviceMultiPassCreateImageCorrected
 	{
@@ -102,7 +102,7 @@ namespace Braroren.OptimizeDownload.Plugin.EtsInterface
 
 				// Returns the distinct success code 0x42B01 on the final pass and S_OK while more
 				// passes follow.
-				return procResult.FinishedAfterThis ? 0x42B01 : S_OK;
+				return procResult.FinishedAfterThis ? Etec.HAWK_S_EXECUTE_FINAL : S_OK;
 			}
 			catch (Exception exc)
 			{
