@@ -65,9 +65,7 @@ namespace Braroren.OptimizeDownload.Plugin
         /// </summary>
         public static DefaultValueData CreateNew(ushort applicationNumber, byte applicationVersion, ushort parameterCrc, ushort objTabCrc)
         {
-            DefaultValueData result = new DefaultValueData(applicationNumber, applicationVersion, parameterCrc, objTabCrc);
-
-            return result;
+            return new DefaultValueData(applicationNumber, applicationVersion, parameterCrc, objTabCrc);
         }
 
         /// <summary>
@@ -129,14 +127,12 @@ namespace Braroren.OptimizeDownload.Plugin
 
         private static string GetFileName(ushort applicationNumber, byte applicationVersion, ushort parameterCrc, ushort objTabCrc)
         {
-            string folder = BaseDirectory;
-
             // The name ties the file to one application build and its checksums, e.g. application
             // 0x12, version 3, CRCs 0xABCD and 0x0001 give "Data_0012v03_ABCD0001.xml". Changing
             // either CRC makes a different file, so stale defaults are not picked up.
             string fileName = string.Format("Data_{0:X4}v{1:X2}_{2:X4}{3:X4}.xml", applicationNumber, applicationVersion, parameterCrc, objTabCrc);
 
-            return Path.Combine(folder, fileName);
+            return Path.Combine(BaseDirectory, fileName);
         }
 
         private DefaultValueData(ushort applicationNumber, byte applicationVersion, ushort parameterCrc, ushort objTabCrc)

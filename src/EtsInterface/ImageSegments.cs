@@ -29,7 +29,7 @@ namespace Braroren.OptimizeDownload.Plugin.EtsInterface
         {
             // Starts from an empty owning list so that the segments added below are released by
             // Clear or the finalizer.
-            Attach ((EIBA.Interop.EtecHawk.IMAGE_SEGMENTS)default (EIBA.Interop.EtecHawk.IMAGE_SEGMENTS), true);
+            Attach (default (EIBA.Interop.EtecHawk.IMAGE_SEGMENTS), true);
 
             foreach (HawkImageSegment segment in image) {
                 int index = AddSegment (
@@ -72,7 +72,7 @@ namespace Braroren.OptimizeDownload.Plugin.EtsInterface
             // so a second Clear does nothing.
             if (_ownsMemory && _image.pSegments != IntPtr.Zero) {
                 for (int index = 0; index < _image.cSegments; ++index) {
-                    EIBA.Interop.EtecHawk.IMAGE_SEGMENT imageSegment = this[(int)index];
+                    EIBA.Interop.EtecHawk.IMAGE_SEGMENT imageSegment = this[index];
 
                     if (imageSegment.pData != IntPtr.Zero)
                         Marshal.FreeCoTaskMem (imageSegment.pData);
@@ -89,8 +89,7 @@ namespace Braroren.OptimizeDownload.Plugin.EtsInterface
 
         public static void Clear (EIBA.Interop.EtecHawk.IMAGE_SEGMENTS image)
         {
-            ImageSegments seg = new ImageSegments (image, true);
-            seg.Clear ();
+            new ImageSegments (image, true).Clear ();
         }
 
         /// <summary>
@@ -183,7 +182,7 @@ namespace Braroren.OptimizeDownload.Plugin.EtsInterface
         public int FindSegmentIndex (EIBA.Interop.EtecHawk.RESOURCE_LOCATION loc)
         {
             for (int index = 0; index < _image.cSegments; ++index) {
-                EIBA.Interop.EtecHawk.IMAGE_SEGMENT imageSegment = this[(int)index];
+                EIBA.Interop.EtecHawk.IMAGE_SEGMENT imageSegment = this[index];
 
                 if (EqualAddressSpace (imageSegment.loc, loc) &&
                     loc.dwStartAddr >= imageSegment.loc.dwStartAddr &&
