@@ -272,8 +272,8 @@ namespace Braroren.OptimizeDownload.Plugin.EtsInterface
 								// Whole-byte parameters start at the first byte boundary at or
 								// after the bit offset, e.g. offset 9 starts at byte 2 and 16 bits
 								// mark bytes 2 and 3.
-								uint seg_start=(parameter.uBitOffset + 7) / 8;
-								for (uint start = seg_start; start < seg_start + parameter.cBits / 8 ; start++)
+								uint firstByte=(parameter.uBitOffset + 7) / 8;
+								for (uint start = firstByte; start < firstByte + parameter.cBits / 8 ; start++)
 								{
 									segment.Mask[parameter.loc.dwStartAddr - segment.Location.StartAddress + start] = 0xFF;
 								}

@@ -109,7 +109,7 @@ namespace Braroren.OptimizeDownload.Plugin.EtsInterface
         {
             // Each segment's data and mask are copied into managed arrays, so the result stays
             // valid after Clear.
-            HawkImage seg = new HawkImage ((int)Count);
+            HawkImage hawkImage = new HawkImage ((int)Count);
 
             for (int index = 0; index < (int)Count; ++index) {
                 EIBA.Interop.EtecHawk.IMAGE_SEGMENT imageSegment = this[index];
@@ -123,10 +123,10 @@ namespace Braroren.OptimizeDownload.Plugin.EtsInterface
                 byte[] mask;
                 byte[] data = GetData (imageSegment, 0, imageSegment.cbData, out mask);
 
-                seg.Add (new HawkImageSegment (loc, data, mask));
+                hawkImage.Add (new HawkImageSegment (loc, data, mask));
             }
 
-            return seg;
+            return hawkImage;
         }
 
         /// <summary>
