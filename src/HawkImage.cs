@@ -212,7 +212,7 @@ namespace Braroren.OptimizeDownload.Plugin
 		}
 
 		/// <summary>
-		/// The </code>ResourceLocation</code>.
+		/// The <code>ResourceLocation</code>.
 		/// </summary>
 		public ResourceLocation Location { get { return _location; } }
 
@@ -288,7 +288,7 @@ namespace Braroren.OptimizeDownload.Plugin
 		/// <summary>
 		/// Converts the bytes of this segment into a readable string. A standard
 		/// pattern of hexadecimal-point-hexadecimal-dash is used, but any bits not
-		/// masked as significant are prined as binary.
+		/// masked as significant are printed as binary.
 		/// </summary>
 		public string FormatData(uint offset, uint length)
 		{
